@@ -70,7 +70,7 @@ namespace FileManagerService {
             }
         }
 
-        public string GetFileName(FileType type, string name, int id) => Path.Combine(mFolder, type.ToString(), id + "_" + name);
+        public string GetFileName(FileType type, string name, int id) => Path.Combine(mFolder, type.ToString(), id + "_" + Path.GetFileName(name));
 
         public void IncrementFilePersistency(int fileId) {
             lock (this) {
