@@ -192,11 +192,11 @@ namespace Ixvera.IFace.Filemanageri
 			ConnectionHandler ch = sInstance.ConnectImpl("FILEMANAGERI", host, moduleNames);
 
 			// The connector call uses id 0 for both the interface and module instance, because no
-			// stub exists yet; method 0 asks the server for its root object.
+			// stub exists yet; the connect method asks the server for its root object.
 			ByteStream input = ch.Allocate(IntMarshaller.SIZE + ByteMarshaller.SIZE + IntMarshaller.SIZE);
 			IntMarshaller.Encode(input.Writer, 0, ch);	// The interface instance id is unknown at this point
 			ByteMarshaller.Encode(input.Writer, 0, ch);	// The module instance id is unknown at this point
-			IntMarshaller.Encode(input.Writer, 0, ch);	// 0 represents the connectorMethod
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER__CONNECT, ch);
 			ByteStream output = ch.Send(input, true);
 
 			IFilemanager dist = FilemanagerMarshaller.Decode(output.Reader, ch, brokers);
@@ -336,8 +336,7 @@ namespace Ixvera.IFace.Filemanageri
 				ByteStream input = mConnectionHandler.Allocate(IntMarshaller.SIZE + ByteMarshaller.SIZE + IntMarshaller.SIZE + IntMarshaller.SIZE);
 				IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 				ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-				// Method number 1 is the release call; user methods therefore start at 2.
-				IntMarshaller.Encode(input.Writer, 1, mConnectionHandler);
+				IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER__REMOVE_REF, mConnectionHandler);
 				// Sends the whole accumulated count in one release message, so the server can drop
 				// every reference this proxy collected through IncreaseReferenceCount at once.
 				IntMarshaller.Encode(input.Writer, mReferenceCount, mConnectionHandler);
@@ -368,7 +367,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 2, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_REGISTERCLIENT, mConnectionHandler);
 			StringMarshaller.Encode(input.Writer, name, mConnectionHandler);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			mConnectionHandler.Free(output);
@@ -384,7 +383,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 3, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_GETFILE, mConnectionHandler);
 			IntMarshaller.Encode(input.Writer, id, mConnectionHandler);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			// Methods with a return value or out parameter cannot proceed without a reply; a null
@@ -403,7 +402,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 4, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_CREATEFILE, mConnectionHandler);
 			FileTypeMarshaller.Encode(input.Writer, type, mConnectionHandler);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			Dus.Assert(output != null, "The connection was lost unexpectedly during method call but 'Filemanager.CreateFile' has a return value or out params!", "DUS");
@@ -423,7 +422,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 5, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_CREATEFILEWITHNAME, mConnectionHandler);
 			FileTypeMarshaller.Encode(input.Writer, type, mConnectionHandler);
 			StringMarshaller.Encode(input.Writer, name, mConnectionHandler);
 			ByteStream output = mConnectionHandler.Send(input, true);
@@ -444,7 +443,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 6, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_GETFILENAME, mConnectionHandler);
 			FileTypeMarshaller.Encode(input.Writer, type, mConnectionHandler);
 			StringMarshaller.Encode(input.Writer, name, mConnectionHandler);
 			IntMarshaller.Encode(input.Writer, id, mConnectionHandler);
@@ -463,7 +462,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 7, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_INCREMENTFILEPERSISTENCY, mConnectionHandler);
 			IntMarshaller.Encode(input.Writer, fileId, mConnectionHandler);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			mConnectionHandler.Free(output);
@@ -477,7 +476,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 8, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_DECREMENTFILEPERSISTENCY, mConnectionHandler);
 			IntMarshaller.Encode(input.Writer, fileId, mConnectionHandler);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			mConnectionHandler.Free(output);
@@ -491,7 +490,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 9, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_DECREMENTFILESPERSISTENCY, mConnectionHandler);
 			FilesListMarshaller.Encode(input.Writer, fileIds, mConnectionHandler, mBrokers);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			mConnectionHandler.Free(output);
@@ -504,7 +503,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 10, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_GETJDFJMFDISK, mConnectionHandler);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			Dus.Assert(output != null, "The connection was lost unexpectedly during method call but 'Filemanager.GetJdfJmfDisk' has a return value or out params!", "DUS");
 			var __ret_i = StringMarshaller.Decode(output.Reader, mConnectionHandler);
@@ -520,7 +519,7 @@ namespace Ixvera.IFace.Filemanageri
 			ByteStream input = mConnectionHandler.Allocate(size);
 			IntMarshaller.Encode(input.Writer, StubId, mConnectionHandler);
 			ByteMarshaller.Encode(input.Writer, mModuleId, mConnectionHandler);
-			IntMarshaller.Encode(input.Writer, 11, mConnectionHandler);
+			IntMarshaller.Encode(input.Writer, (int)FunctionID.FILEMANAGER_GETFILERECOVERYSESSION, mConnectionHandler);
 			FileRecoveryListenerMarshaller.Encode(input.Writer, listener, mConnectionHandler, mBrokers);
 			ByteStream output = mConnectionHandler.Send(input, true);
 			mConnectionHandler.Free(output);
