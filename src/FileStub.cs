@@ -45,8 +45,8 @@ namespace Ixvera.IFace.Filemanageri {
             FunctionID functionID = (FunctionID)(iMethodId);
             switch (functionID) {
                 case FunctionID.FILE__REMOVE_REF:
-                    var callResult = IntMarshaller.Decode(data.Reader, ch);
-                    DecreaseReferenceCountLocked(callResult);
+                    var amount = IntMarshaller.Decode(data.Reader, ch);
+                    DecreaseReferenceCountLocked(amount);
 
                     outData = ch.Allocate(0);
 

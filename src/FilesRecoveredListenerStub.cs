@@ -53,8 +53,8 @@ namespace Ixvera.IFace.Filemanageri {
                 case FunctionID.FILESRECOVEREDLISTENER__REMOVE_REF:
                     // The proxy sends its whole accumulated reference count, so one message can
                     // drop several references at once.
-                    var callResult = IntMarshaller.Decode(data.Reader, ch);
-                    DecreaseReferenceCountLocked(callResult);
+                    var amount = IntMarshaller.Decode(data.Reader, ch);
+                    DecreaseReferenceCountLocked(amount);
 
                     // An empty reply is still sent so the releasing side's Send returns.
                     outData = ch.Allocate(0);
