@@ -69,7 +69,7 @@ namespace Ixvera.IFace.Filemanageri {
             result.Append(Id.ToString());
             if (FileName != null) {
                 result.Append("; fileName=");
-                result.Append(FileName.ToString());
+                result.Append(FileName);
             }
             else {
                 result.Append("; fileName='none'");
